@@ -10,10 +10,10 @@ namespace Plugin
 		public const int PluginLicenseModuleId = 21016318;
 
 		// Sentry.io
-		public const string SentryDsn = "YOUR_SENTRY_DSN";
+		public const string SentryDsn = "http://public@localhost:9000/1";
 
 		// Elasticsearch
-		public const string ElkUrl = "https://logs.example";
+		public const string ElkUrl = "http://localhost:8080";
 
 		public const string ReleaseVersion = "2.0.0.656076563";
 		/// <summary>

@@ -10,6 +10,7 @@ using SailPlayPlugin;
 using Serilog;
 using Serilog.Core;
 using Serilog.Events;
+using PluginContext = Resto.Front.Api.PluginContext;
 
 namespace Plugin
 {
@@ -107,7 +108,7 @@ namespace Plugin
 				.Enrich
 				.WithProperty("ReleaseType", Consts.ReleaseType)
 				.WriteTo
-				.Http(requestUri: Consts.ElkUrl)
+				.Http(requestUri: Consts.ElkUrl, queueLimitBytes: null)
 				.WriteTo
 				.Sentry(o =>
 				{
