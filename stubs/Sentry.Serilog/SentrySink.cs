@@ -37,20 +37,19 @@ namespace Serilog
 
 		public void Emit(LogEvent logEvent)
 		{
-			var message = logEvent.RenderMessage();
 			// Serilog's levels sit one above Sentry's and two above its breadcrumbs'; Verbose counts as Debug.
 			var level = Math.Max((int)logEvent.Level, 1);
 			if (logEvent.Level >= _options.MinimumEventLevel)
 			{
 				SentrySdk.CaptureEvent(new SentryEvent(logEvent.Exception)
 				{
-					Message = message,
+					Message = logEvent.RenderMessage(),
 					Level = (SentryLevel)(level - 1)
 				});
 			}
 			else if (logEvent.Level >= _options.MinimumBreadcrumbLevel)
 			{
-				SentrySdk.AddBreadcrumb(message, level: (BreadcrumbLevel)(level - 2));
+				SentrySdk.AddBreadcrumb(logEvent.RenderMessage(), level: (BreadcrumbLevel)(level - 2));
 			}
 		}
 
