@@ -54,7 +54,7 @@ public class PluginTests
 		Assert.Equal(new[]
 		{
 			"[Error] with exception", "System.Exception: kept", "[Error] without exception",
-			"[Info] information", "[Warn] debug", "[Warn] fatal"
+			"[Info] information", "[Warn] debug", "[Error] fatal"
 		}, lines);
 	}
 

@@ -19,9 +19,9 @@ namespace Plugin.LogEventSinks
 		{
 			var message = logEvent.RenderMessage(_formatProvider);
 
-			// Error keeps the exception; Information maps to Info; every other level, including
-			// Debug and Fatal, becomes Warn.
-			if (logEvent.Level == LogEventLevel.Error)
+			// Error and Fatal keep the exception; Information maps to Info; every other level,
+			// including Debug, becomes Warn.
+			if (logEvent.Level >= LogEventLevel.Error)
 			{
 				if (logEvent.Exception != null)
 				{
