@@ -6,11 +6,9 @@ using Awesome.Iiko.ViewSession;
 using Plugin.Extensions;
 using Resto.Front.Api;
 using Resto.Front.Api.Attributes;
-using SailPlayPlugin;
 using Serilog;
 using Serilog.Core;
 using Serilog.Events;
-using PluginContext = Resto.Front.Api.PluginContext;
 
 namespace Plugin
 {
